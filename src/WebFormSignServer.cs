@@ -1,0 +1,238 @@
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using System.Threading;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+
+
+namespace SignerLib
+{
+    public class WebFormSignServer
+    {
+        private HttpListener _listener;
+        private bool _firstRun = true;
+        private string _prefixes = @"http://127.0.0.1:12002/";
+        private readonly Signer _signer = new Signer();
+        private bool _run;
+        private ILogger _logger;
+
+        void Listen()
+        {
+            while (_run)
+            {
+                var result = _listener.BeginGetContext(ListenerCallback, _listener);
+                result.AsyncWaitHandle.WaitOne();
+            }
+            _listener.Close();
+        }
+
+        string ConstructResponse<T>(T data, bool isError = false) where T : class
+        {
+            return  JsonConvert.SerializeObject(new
+            {
+                Error = isError,
+                Message= isError?data as string:"Success!",
+                Data = isError?null:data
+            },new JavaScriptDateTimeConverter());
+        }
+
+        private void ListenerCallback(IAsyncResult result)
+        {
+            var context = _listener.EndGetContext(result);
+            var response = context.Response.OutputStream;
+            var url = context.Request.Url.PathAndQuery;
+
+
+            var urlParts = url.Trim('/').Split('/');
+            string msg;
+            if (urlParts.Length <= 0)
+            {
+                msg = ConstructResponse<string>("Invalid Request", true);
+            }
+            else
+            {
+
+                _logger.Log("Url parts length: {0}", urlParts.Length);
+                _logger.Log("Url parts: {0}", string.Join("*", urlParts));
+
+                var serveName = urlParts[0].ToLower();
+                _logger.Log("Request To serve: {0}", serveName);
+
+                try
+                {
+                    switch (serveName)
+                    {
+                        case "tokeninfo":
+                            msg = GetTokenInfoes();
+                            break;
+                        case "certs":
+                            msg = GetCertificates();
+                            break;
+                        case "sign":
+                            msg = Sign(context);
+                            break;
+                        case "cercontent":
+                            msg = GetCerContent(context);
+                            break;
+                        case "encrypt":
+                            msg = EncryptMessage(context);
+                            break;
+                        default:
+                            msg = ConstructResponse<string>("Bad Request", true);
+                            context.Response.StatusCode = 400;
+                            break;
+                    }
+
+                    var callback = context.Request.QueryString["callback"];
+                    msg = $"{callback}({msg})";
+
+
+                }
+                catch (Exception ex)
+                {
+                    _logger.LogError(ex, "In Listening callback");
+                    msg = ConstructResponse<string>($"[{ex.Message}]", true);
+                }
+            }
+          
+            context.Response.StatusCode = 200;
+            
+
+            var buffer = Encoding.UTF8.GetBytes(msg);
+            context.Response.ContentType = "application/json";
+            context.Response.ContentLength64 = buffer.Length;
+
+            response.Write(buffer, 0, buffer.Length);
+            response.Close();
+        }
+        string EncryptMessage(HttpListenerContext context)
+        {
+            var message = context.Request.QueryString["message"];
+            if (string.IsNullOrEmpty(message))
+            {
+                return ConstructResponse<string>("Param [message] is required.",true);
+            }
+            if (!File.Exists("Server.cer"))
+            {
+                return ConstructResponse<string>("Server certificate(server.cer) not found.", true);
+            }
+            var cert = new X509Certificate2("Server.cer");
+            var key = (System.Security.Cryptography.RSACryptoServiceProvider)cert.PublicKey.Key;
+            var encrypted = key.Encrypt(Encoding.UTF8.GetBytes(message), false);
+
+            return ConstructResponse<string>(Convert.ToBase64String(encrypted));
+
+        }
+        string GetTokenInfoes()
+        {
+            var response = _signer.GetTokenInfoes().ToList();
+
+            return ConstructResponse(response);
+        }
+
+        string GetCertificates()
+        {
+
+            var response = _signer.GetTokenCertificates()
+                .Select(ci => new { CertInfo = ci.CertInfo, TokenInfo = ci.TokenInfo, Id = ci.UniqueId }).ToList();
+
+            return ConstructResponse(response);
+        }
+
+        string Sign(HttpListenerContext context)
+        {
+            var request = context.Request;
+            var url = request.Url.PathAndQuery;
+
+            url = Uri.UnescapeDataString(url.Replace('+', ' '));
+            _logger.Log("[POST]"+url);
+
+            var allArgs = url.Split('&');
+
+            var args = allArgs.Select(p => p.Split('='))
+                                             .GroupBy(p => p[0])
+                                             .Select(p => p.First())
+                                             .ToDictionary(p=>p[0],p=>p.Length>1?p[1]:null);
+
+            var message = args.GetValueOrDefault("msg");
+
+            var certId = args.GetValueOrDefault("certId");
+
+            if (string.IsNullOrEmpty(message) || string.IsNullOrEmpty(certId))
+                return ConstructResponse<string>("Param [msg] and [certId] are required!", true);
+
+            try
+            {
+                var targetCert = _signer.GetTokenCertificates().FirstOrDefault(ci => ci.UniqueId == certId);
+
+                if (targetCert == null)
+                    return ConstructResponse<string>("Requested certificate was not found!",true);
+
+                _logger.Log("Certificate found.");
+                _signer.SelectCertificate(targetCert);
+                var signature = _signer.SignMessage(message);
+                _signer.Dispose();
+
+                return ConstructResponse(new { Digest = "SHA256", Signature = Convert.ToBase64String(signature) });
+            }
+            catch (Exception ex)
+            {
+                return ConstructResponse<string>($"Failed to sign. [{ex.Message}]", true);
+            }
+        }
+
+        string GetCerContent(HttpListenerContext context)
+        {
+
+            var certId = context.Request.QueryString["certId"];
+
+            if (string.IsNullOrEmpty(certId))
+                return ConstructResponse<string>("querystring param [certId] is required", true);
+
+            var targetCert = _signer.GetTokenCertificates().FirstOrDefault(ci => ci.UniqueId == certId);
+
+            if (targetCert == null)
+                return ConstructResponse<string>("Requested certificate was not found!",true);
+            var cert = targetCert.X509Certificate.Export(X509ContentType.Cert);
+
+            return ConstructResponse(new {
+                Id=certId,
+                Content=Convert.ToBase64String(cert)});
+        }
+
+        public void Start()
+        {
+            _prefixes = ConfigurationManager.AppSettings["ServiceUrl"] ?? _prefixes;
+
+            var enableLogging = ConfigurationManager.AppSettings["EnableLogging"];
+
+            var enableLoggingString = enableLogging != null && enableLogging == "true";
+
+
+            _logger = !enableLoggingString? new NullLogger():  new SimpleLogger("webform_signer.log");
+
+            _signer.Logger = _logger;
+            _listener = new HttpListener();
+            
+            if (_firstRun)
+            {
+                _listener.Prefixes.Add(_prefixes);
+            }
+            _firstRun = false;
+            _listener.Start();
+            _run = true;
+            var thread = new Thread(Listen);
+            thread.Start();
+        }
+        public void Stop()
+        {
+            _run = false;
+        }
+    }
+}
