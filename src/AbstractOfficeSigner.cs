@@ -176,6 +176,12 @@ namespace SignerLib
             }
         }
 
+        public void Sign(IEnumerable<string> files, X509Certificate2 certificate, bool overwrite = true)
+        {
+            foreach (var file in files)
+                Sign(file, certificate, overwrite);
+        }
+
         public void ShowSystemCertWindow(string file, int signIndex, IntPtr parentWindow)
         {
             TDoc theDoc = OpenDoc(file);

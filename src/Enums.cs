@@ -4,7 +4,9 @@ namespace SignerLib
     {
         NoError,
         Generic,
-        VerificationError
+        VerificationError,
+        Untrusted,
+        Expired
     }
 
     public enum SignVerificationResult

@@ -13,10 +13,10 @@ namespace SignerLib
 
         public CertificateInfo CertInfo;
 
-        public readonly LibraryInfo LibraryInfo;
-        public readonly TokenInfo TokenInfo;
+        public readonly ILibraryInfo LibraryInfo;
+        public readonly ITokenInfo TokenInfo;
 
-        public ExCertificateAndToken(X509Certificate2 cert, LibraryInfo libInfo, string dll, TokenInfo tokenInfo)
+        public ExCertificateAndToken(X509Certificate2 cert, ILibraryInfo libInfo, string dll, ITokenInfo tokenInfo)
         {
             RelatedCertificate = cert;
             LibraryInfo = libInfo;

@@ -9,6 +9,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Security.AccessControl;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using Net.Pkcs11Interop.Common;
@@ -19,19 +20,20 @@ namespace SignerLib
     [Obsolete]
     public sealed class ExPkcs11Store : IDisposable
     {
-        private Pkcs11 _pkcs11;
-        private Session _session;
+        private static readonly Pkcs11InteropFactories Factories = new Pkcs11InteropFactories();
+        private IPkcs11Library _pkcs11;
+        private ISession _session;
         /// <summary>
         /// Captured once, so tokens inserted or removed later are not reflected in this list.
         /// </summary>
-        private readonly List<Slot> _slots;
+        private readonly List<ISlot> _slots;
         private readonly string _libraryDll;
 
         public ExPkcs11Store(String dll)
         {
             _libraryDll = dll;
-            _pkcs11 = new Pkcs11(dll, true);
-            _slots = _pkcs11.GetSlotList(true);
+            _pkcs11 = Factories.Pkcs11LibraryFactory.LoadPkcs11Library(Factories, dll, AppType.MultiThreaded);
+            _slots = _pkcs11.GetSlotList(SlotsType.WithTokenPresent);
             // Throws a plain Exception rather than TokenNotConnectedException when no slot has a
             // token.
             if (_slots == null || _slots.Count <= 0)
@@ -46,7 +48,7 @@ namespace SignerLib
         public Boolean Login(String pin, UInt64 slotId)
         {
             try {
-                _session = _slots.First(s => s.SlotId == slotId).OpenSession(true);
+                _session = _slots.First(s => s.SlotId == slotId).OpenSession(SessionType.ReadOnly);
                 _session.Login(CKU.CKU_USER, pin);
                 return true;
             } catch {
@@ -59,11 +61,11 @@ namespace SignerLib
             foreach (var slot in _slots)
             {
                 // Opens a separate session per slot, independent of any session created by Login.
-                var session = slot.OpenSession(true);
+                var session = slot.OpenSession(SessionType.ReadOnly);
 
-                var objectAttributes = new List<ObjectAttribute> {
-                    new ObjectAttribute(CKA.CKA_CLASS, (ulong)CKO.CKO_CERTIFICATE),
-                    new ObjectAttribute(CKA.CKA_CERTIFICATE_TYPE, CKC.CKC_X_509)
+                var objectAttributes = new List<IObjectAttribute> {
+                    Factories.ObjectAttributeFactory.Create(CKA.CKA_CLASS, (ulong)CKO.CKO_CERTIFICATE),
+                    Factories.ObjectAttributeFactory.Create(CKA.CKA_CERTIFICATE_TYPE, CKC.CKC_X_509)
                 };
 
                 var objects = session.FindAllObjects(objectAttributes);

@@ -173,6 +173,12 @@ namespace SignerLib
             }
         }
 
+        public void Sign(IEnumerable<string> files, X509Certificate2 certificate, bool overwrite = true)
+        {
+            foreach (var file in files)
+                Sign(file, certificate, overwrite);
+        }
+
         public void Dispose()
         {
             // No resources to dispose

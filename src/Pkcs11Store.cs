@@ -10,6 +10,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Security.AccessControl;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using Net.Pkcs11Interop.Common;
@@ -25,12 +26,13 @@ namespace SignerLib
         public ILogger Logger = new NullLogger();
         private readonly string _cspName;
         private readonly string _manufacturer;
-        private readonly Pkcs11 _pkcs11;
+        private static readonly Pkcs11InteropFactories Factories = new Pkcs11InteropFactories();
+        private readonly IPkcs11Library _pkcs11;
 
 
         public Pkcs11Store(string dll, string cspName, String manufacturer)
         {
-            _pkcs11 = new Pkcs11(dll, true);
+            _pkcs11 = Factories.Pkcs11LibraryFactory.LoadPkcs11Library(Factories, dll, AppType.MultiThreaded);
             _cspName = cspName;
             // Lowercased once so GetTokenInfo can compare it case-insensitively against lowercased
             // manufacturer IDs; a null manufacturer throws here.
@@ -46,7 +48,7 @@ namespace SignerLib
             foreach (var slot in GetSlots())
             {
                 Logger.Log("[{1}] Getting token info for slot {0}", slot.SlotId, _manufacturer);
-                TokenInfo tokenInfo;
+                ITokenInfo tokenInfo;
                 try
                 {
                     tokenInfo = slot.GetTokenInfo();
@@ -81,13 +83,13 @@ namespace SignerLib
             foreach (var slot in GetSlots())
             {
                 //Open session
-                var session = slot.OpenSession(true);
+                var session = slot.OpenSession(SessionType.ReadOnly);
 
                 //Lists PKCS#11 objects on smart card
-                var objectAttributes = new List<ObjectAttribute>();
+                var objectAttributes = new List<IObjectAttribute>();
                 // Both attributes must match, so only X.509 certificate objects are returned.
-                objectAttributes.Add(new ObjectAttribute(CKA.CKA_CLASS, (ulong)CKO.CKO_CERTIFICATE));
-                objectAttributes.Add(new ObjectAttribute(CKA.CKA_CERTIFICATE_TYPE, CKC.CKC_X_509));
+                objectAttributes.Add(Factories.ObjectAttributeFactory.Create(CKA.CKA_CLASS, (ulong)CKO.CKO_CERTIFICATE));
+                objectAttributes.Add(Factories.ObjectAttributeFactory.Create(CKA.CKA_CERTIFICATE_TYPE, CKC.CKC_X_509));
 
                 var objects = session.FindAllObjects(objectAttributes);
 
@@ -113,9 +115,9 @@ namespace SignerLib
         /// Lists only slots with a token present. A null or empty list becomes
         /// TokenNotConnectedException, so callers see one exception type for a missing token.
         /// </summary>
-        private IEnumerable<Slot> GetSlots()
+        private IEnumerable<ISlot> GetSlots()
         {
-            var slots = _pkcs11.GetSlotList(true);
+            var slots = _pkcs11.GetSlotList(SlotsType.WithTokenPresent);
             Logger.Log("[{1}] Slot count is {0}", slots == null ? "NULL" : slots.Count.ToString(), _manufacturer);
             if (slots == null || slots.Count <= 0)
                 throw new TokenNotConnectedException();

@@ -20,7 +20,7 @@ namespace SignerLib
         public String Label;
         public Int32 SlotId;
 
-        internal TokenAndLibraryInfo(TokenInfo tokenInfo, LibraryInfo libInfo)
+        internal TokenAndLibraryInfo(ITokenInfo tokenInfo, ILibraryInfo libInfo)
         {
             HardwareVersion = tokenInfo.HardwareVersion;
             FirmwareVersion = tokenInfo.FirmwareVersion;

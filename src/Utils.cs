@@ -67,7 +67,10 @@ namespace SignerLib {
                 case CertificateError.NoError:
                     return string.Empty;
                 case CertificateError.VerificationError:
+                case CertificateError.Untrusted:
                     return SignerStrings.CertiIdentityNotVerified;
+                case CertificateError.Expired:
+                    return string.Format(SignerStrings.ProblemVerifiyingCert, err);
                 case CertificateError.Generic:
                     return "";
                 default:

@@ -1,0 +1,1 @@
+namespace SignerLib { internal class PdfSigner : GenericSigner { } internal class OpenOfficeXmlSigner : GenericSigner { } }
