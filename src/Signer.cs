@@ -93,7 +93,7 @@ namespace SignerLib
                 try
                 {
                     store = supportedToken.Store;
-                    certificateAndTokens = store.GetCertificates();
+                    certificateAndTokens = store.GetCertificates().ToList();
                 }
                 catch (Win32Exception e)
                 {

@@ -46,7 +46,7 @@ namespace SignerLib
         {
             var context = _listener.EndGetContext(result);
             var response = context.Response.OutputStream;
-            var url = context.Request.Url.PathAndQuery;
+            var url = context.Request.Url.AbsolutePath;
 
 
             var urlParts = url.Trim('/').Split('/');
@@ -153,7 +153,7 @@ namespace SignerLib
             url = Uri.UnescapeDataString(url.Replace('+', ' '));
             _logger.Log("[POST]"+url);
 
-            var allArgs = url.Split('&');
+            var allArgs = url.Split('?', '&');
 
             var args = allArgs.Select(p => p.Split('='))
                                              .GroupBy(p => p[0])
@@ -227,7 +227,7 @@ namespace SignerLib
             _firstRun = false;
             _listener.Start();
             _run = true;
-            var thread = new Thread(Listen);
+            var thread = new Thread(Listen) { IsBackground = true };
             thread.Start();
         }
         public void Stop()
