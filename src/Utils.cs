@@ -47,6 +47,28 @@ namespace SignerLib {
                        };
         }
 
+        /// <summary>
+        /// Describes one signature made with the certificate: its chain is checked as
+        /// PackageDigitalSignatureManager.VerifyCertificate does.
+        /// </summary>
+        internal static SigningInfo GetSigningInfo(X509Certificate2 certificate, DateTime signedOn, bool intact)
+        {
+            var certStatus = System.IO.Packaging.PackageDigitalSignatureManager.VerifyCertificate(certificate);
+            var invalidCertType = CertificateError.NoError;
+            if (certStatus != X509ChainStatusFlags.NoError)
+                invalidCertType = (certStatus & X509ChainStatusFlags.PartialChain) == X509ChainStatusFlags.PartialChain ?
+                    CertificateError.Untrusted : CertificateError.Expired;
+            return new SigningInfo
+            {
+                SignedOn = signedOn,
+                IsValidSign = intact,
+                IsValidCertificate = certStatus == X509ChainStatusFlags.NoError,
+                InvalidityType = invalidCertType,
+                RelatedCertificate = GetCertificateInfo(certificate),
+                CertiInfoViewer = new X509CertViewer(certificate)
+            };
+        }
+
         public static string GetFriendlyDN(string dn)
         {
             var x = dn.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries).

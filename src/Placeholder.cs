@@ -1,1 +1,0 @@
-namespace SignerLib { internal class PdfSigner : GenericSigner { } internal class OpenOfficeXmlSigner : GenericSigner { } }
