@@ -1,0 +1,49 @@
+using System.IO;
+using System.Linq;
+using ICSharpCode.SharpZipLib.Zip;
+using Xunit;
+
+namespace SignerLib.Tests
+{
+    public class OpenOfficeXmlSignerTests
+    {
+        private static string NewDocument(string name)
+        {
+            var file = TestCertificate.NewFile(name);
+            using (var zip = ZipFile.Create(file))
+            {
+                zip.BeginUpdate();
+                zip.Add(new Source("application/vnd.oasis.opendocument.text"), "mimetype", CompressionMethod.Stored);
+                zip.Add(new Source("<office:document-content xmlns:office=\"urn:oasis:names:tc:opendocument:xmlns:office:1.0\"/>"), "content.xml");
+                zip.Add(new Source("<manifest:manifest xmlns:manifest=\"urn:oasis:names:tc:opendocument:xmlns:manifest:1.0\"/>"), "META-INF/manifest.xml");
+                zip.CommitUpdate();
+            }
+            return file;
+        }
+
+        internal class Source : IStaticDataSource
+        {
+            private readonly string _text;
+            public Source(string text) { _text = text; }
+            public Stream GetSource() => new MemoryStream(System.Text.Encoding.UTF8.GetBytes(_text));
+        }
+
+        [Fact]
+        public void SignsListsAndRemovesSignatures()
+        {
+            var signer = TestCertificate.SelectedSigner();
+            var file = NewDocument("a.odt");
+            Assert.Equal("", signer.SignFile(file));
+            Assert.True(signer.HasSignature(file));
+            var info = signer.GetSigningInfo(file).Single();
+            Assert.Equal("SignerLib Tester", info.RelatedCertificate.SubjectName);
+            Assert.True(info.IsValidSign);
+
+            Assert.Equal("", signer.SignFile(file));
+            Assert.Equal(new[] { true, true }, signer.GetSigningInfo(file).Select(i => i.IsValidSign));
+
+            Assert.Equal("", signer.RemoveAllSigns(file));
+            Assert.False(signer.HasSignature(file));
+        }
+    }
+}

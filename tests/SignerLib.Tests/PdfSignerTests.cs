@@ -1,0 +1,52 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using iTextSharp.text;
+using iTextSharp.text.pdf;
+using Xunit;
+
+namespace SignerLib.Tests
+{
+    public class PdfSignerTests
+    {
+        private static string NewPdf()
+        {
+            var file = TestCertificate.NewFile("a.pdf");
+            using (var output = new FileStream(file, FileMode.Create))
+            {
+                var document = new Document();
+                PdfWriter.GetInstance(document, output);
+                document.Open();
+                document.Add(new Paragraph("Hello, signer"));
+                document.Close();
+            }
+            return file;
+        }
+
+        [Fact]
+        public void SignsListsAndRemovesSignatures()
+        {
+            var signer = TestCertificate.SelectedSigner();
+            var files = new List<FileAndSign> { new FileAndSign { FilePath = NewPdf() }, new FileAndSign { FilePath = NewPdf() } };
+            signer.SignMultipleFiles(files);
+            Assert.All(files, f => Assert.Equal(SignStatus.SuccessfulySigned, f.Status));
+            var file = files[0].FilePath;
+            Assert.True(signer.HasSignature(file));
+            var info = signer.GetSigningInfo(file).Single();
+            Assert.Equal("SignerLib Tester", info.RelatedCertificate.SubjectName);
+            Assert.True(info.IsValidSign);
+
+            Assert.Equal("", signer.SignFile(file));
+            Assert.Equal(new[] { true, true }, signer.GetSigningInfo(file).Select(i => i.IsValidSign));
+
+            Assert.Equal("", signer.RemoveAllSigns(file));
+            Assert.False(signer.HasSignature(file));
+            Assert.Contains("Hello, signer", PdfTextExtractor(file));
+        }
+
+        private static string PdfTextExtractor(string file)
+        {
+            return System.Text.Encoding.ASCII.GetString(new PdfReader(file).GetPageContent(1));
+        }
+    }
+}

@@ -1,0 +1,63 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace SignerLib.Tests
+{
+    /// <summary>
+    /// A test certificate with its private key, put into a personal store of Mono's that lives in a
+    /// temporary folder, as the README tells a user to do; the only certificate there, so the
+    /// picker's choice "1" selects it.
+    /// </summary>
+    public static class TestCertificate
+    {
+        public static readonly string Folder = Path.Combine(Path.GetTempPath(), "signerlib-tests-" + Guid.NewGuid().ToString("N"));
+
+        static TestCertificate()
+        {
+            Directory.CreateDirectory(Folder);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Folder);
+            Run("openssl", "req -x509 -newkey rsa:2048 -nodes -sha256 -days 30 -subj \"/CN=SignerLib Tester\" -keyout key.pem -out cert.pem");
+            Run("openssl", "x509 -in cert.pem -outform DER -out cert.cer");
+            Run("openssl", "pkcs12 -export -legacy -passout pass:test -inkey key.pem -in cert.pem -out cert.pfx");
+            Run("certmgr", "-add -c My cert.cer");
+            Run("certmgr", "-importKey -c -p test My cert.pfx");
+        }
+
+        public static string Run(string program, string arguments, string workingFolder = null)
+        {
+            var start = new ProcessStartInfo(program, arguments)
+            {
+                WorkingDirectory = workingFolder ?? Folder, UseShellExecute = false,
+                RedirectStandardOutput = true, RedirectStandardError = true
+            };
+            using (var process = Process.Start(start))
+            {
+                var output = process.StandardOutput.ReadToEnd() + process.StandardError.ReadToEnd();
+                process.WaitForExit();
+                Assert.True(process.ExitCode == 0, program + " " + arguments + ": " + output);
+                return output;
+            }
+        }
+
+        /// <summary>A Signer whose certificate was picked from the personal store as a user picks it.</summary>
+        public static Signer SelectedSigner()
+        {
+            var signer = new Signer { Logger = new NullLogger() };
+            Console.SetIn(new StringReader("1\n"));
+            signer.SelectCertificate();
+            return signer;
+        }
+
+        /// <summary>A fresh copy of a test file in its own folder.</summary>
+        public static string NewFile(string name)
+        {
+            var folder = Path.Combine(Folder, Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            return Path.Combine(folder, name);
+        }
+    }
+}
