@@ -45,5 +45,20 @@ namespace SignerLib.Tests
             Assert.Equal("", signer.RemoveAllSigns(file));
             Assert.False(signer.HasSignature(file));
         }
+
+        [Fact]
+        public void ChangedContentShowsAsNotIntact()
+        {
+            var signer = TestCertificate.SelectedSigner();
+            var file = NewDocument("a.ods");
+            signer.SignFile(file);
+            using (var zip = new ZipFile(file))
+            {
+                zip.BeginUpdate();
+                zip.Add(new Source("<changed/>"), "content.xml");
+                zip.CommitUpdate();
+            }
+            Assert.False(signer.GetSigningInfo(file).Single().IsValidSign);
+        }
     }
 }

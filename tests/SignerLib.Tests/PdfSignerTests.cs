@@ -1,6 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
 using Xunit;
@@ -41,12 +43,19 @@ namespace SignerLib.Tests
 
             Assert.Equal("", signer.RemoveAllSigns(file));
             Assert.False(signer.HasSignature(file));
-            Assert.Contains("Hello, signer", PdfTextExtractor(file));
+            Assert.Contains("Hello, signer", Encoding.ASCII.GetString(new PdfReader(file).GetPageContent(1)));
         }
 
-        private static string PdfTextExtractor(string file)
+        [Fact]
+        public void ChangedByteShowsAsNotIntact()
         {
-            return System.Text.Encoding.ASCII.GetString(new PdfReader(file).GetPageContent(1));
+            var signer = TestCertificate.SelectedSigner();
+            var file = NewPdf();
+            signer.SignFile(file);
+            var bytes = File.ReadAllBytes(file);
+            bytes[Encoding.ASCII.GetString(bytes).IndexOf("(iTextSharp", StringComparison.Ordinal) + 1] ^= 0x20;
+            File.WriteAllBytes(file, bytes);
+            Assert.False(signer.GetSigningInfo(file).Single().IsValidSign);
         }
     }
 }

@@ -1,0 +1,51 @@
+using System;
+using System.IO;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using Xunit;
+
+namespace SignerLib.Tests
+{
+    public class CertificateTests
+    {
+        [Fact]
+        public void SignedMessageVerifiesUntilChanged()
+        {
+            var signer = TestCertificate.SelectedSigner();
+            var certificate = new X509Certificate2(Path.Combine(TestCertificate.Folder, "cert.cer"));
+            var signature = signer.SignMessage("Pay 10 to Bob");
+            Assert.True(signer.Verify("Pay 10 to Bob", signature, certificate));
+            Assert.False(signer.Verify("Pay 90 to Bob", signature, certificate));
+            Assert.Equal(signature, signer.Sign(Encoding.UTF8.GetBytes("Pay 10 to Bob")));
+        }
+
+        [Fact]
+        public void PickedCertificateIsDescribedAndShown()
+        {
+            var signer = TestCertificate.SelectedSigner();
+            var info = signer.GetCertificateInfo();
+            Assert.Equal("SignerLib Tester", info.SubjectName);
+            Assert.Equal("SignerLib Tester", info.Issuer);
+            Assert.Equal("sha256RSA", info.SignAlogrithm);
+
+            var output = new StringWriter();
+            Console.SetOut(output);
+            signer.ShowSelectedCertificateSystemDialog(IntPtr.Zero);
+            Console.SetOut(new StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true });
+            Assert.Contains("CN=SignerLib Tester", output.ToString());
+        }
+
+        [Theory]
+        [InlineData("")]
+        [InlineData("2")]
+        public void NoCertificateIsPickedForAnEmptyOrUnknownChoice(string choice)
+        {
+            var signer = new Signer { Logger = new NullLogger() };
+            Console.SetIn(new StringReader(choice + "\n"));
+            signer.SelectCertificate();
+            Assert.Null(signer.GetCertificateInfo());
+            Assert.Equal("Certifcate was not selected!", signer.SignFile("a.pdf"));
+            Assert.Throws<InvalidOperationException>(() => signer.SignMessage("hi"));
+        }
+    }
+}
