@@ -40,7 +40,7 @@ namespace SignerLib.Tests
         [InlineData("2")]
         public void NoCertificateIsPickedForAnEmptyOrUnknownChoice(string choice)
         {
-            var signer = new Signer { Logger = new NullLogger() };
+            var signer = TestCertificate.SelectedSigner();
             Console.SetIn(new StringReader(choice + "\n"));
             signer.SelectCertificate();
             Assert.Null(signer.GetCertificateInfo());
