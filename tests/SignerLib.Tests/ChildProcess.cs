@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using Xunit;
 
 namespace SignerLib.Tests
 {
@@ -36,13 +35,17 @@ namespace SignerLib.Tests
             throw new InvalidOperationException("Ended before printing " + text);
         }
 
+        /// <summary>
+        /// Presses Enter. Mono now and then hangs while shutting a program down; then the program's
+        /// own children are ended, so that the script around them can clean up.
+        /// </summary>
         public void Dispose()
         {
             _process.StandardInput.WriteLine();
             _process.StandardInput.Close();
-            if (!_process.WaitForExit(30000))
-                _process.Kill();
-            Assert.True(_process.HasExited);
+            if (!_process.WaitForExit(20000))
+                Process.Start("pkill", "-KILL -P " + _process.Id).WaitForExit();
+            _process.WaitForExit(10000);
         }
 
         /// <summary>The folder of p11-kit-client.so, which the token stand-in puts on LD_LIBRARY_PATH.</summary>

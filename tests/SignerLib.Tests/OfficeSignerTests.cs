@@ -28,10 +28,7 @@ namespace SignerLib.Tests
             var signer = TestCertificate.SelectedSigner();
             var file = NewPackage("a.docx");
             Assert.Equal("", signer.SignFile(file));
-            Assert.True(signer.HasSignature(file));
-            var info = signer.GetSigningInfo(file).Single();
-            Assert.Equal("SignerLib Tester", info.RelatedCertificate.SubjectName);
-            Assert.True(info.IsValidSign);
+            TestCertificate.AssertSignedOnce(signer, file);
             Assert.Equal("", signer.RemoveAllSigns(file));
             Assert.False(signer.HasSignature(file));
         }
@@ -59,11 +56,7 @@ namespace SignerLib.Tests
             File.WriteAllText(file, "Hello, signer");
             Console.SetIn(new StringReader("1\n"));
             Assert.Equal("", signer.SignFile(file));
-            Assert.True(signer.HasSignature(file));
-            var info = signer.GetSigningInfo(file).Single();
-            Assert.Equal("SignerLib Tester", info.RelatedCertificate.SubjectName);
-            Assert.True(info.IsValidSign);
-            Assert.False(info.IsValidCertificate);
+            Assert.False(TestCertificate.AssertSignedOnce(signer, file).IsValidCertificate);
 
             File.AppendAllText(file, "changed");
             Assert.False(signer.GetSigningInfo(file).Single().IsValidSign);

@@ -34,10 +34,7 @@ namespace SignerLib.Tests
             var signer = TestCertificate.SelectedSigner();
             var file = NewDocument("a.odt");
             Assert.Equal("", signer.SignFile(file));
-            Assert.True(signer.HasSignature(file));
-            var info = signer.GetSigningInfo(file).Single();
-            Assert.Equal("SignerLib Tester", info.RelatedCertificate.SubjectName);
-            Assert.True(info.IsValidSign);
+            TestCertificate.AssertSignedOnce(signer, file);
 
             Assert.Equal("", signer.SignFile(file));
             Assert.Equal(new[] { true, true }, signer.GetSigningInfo(file).Select(i => i.IsValidSign));

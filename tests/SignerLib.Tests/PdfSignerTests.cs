@@ -33,10 +33,7 @@ namespace SignerLib.Tests
             signer.SignMultipleFiles(files);
             Assert.All(files, f => Assert.Equal(SignStatus.SuccessfulySigned, f.Status));
             var file = files[0].FilePath;
-            Assert.True(signer.HasSignature(file));
-            var info = signer.GetSigningInfo(file).Single();
-            Assert.Equal("SignerLib Tester", info.RelatedCertificate.SubjectName);
-            Assert.True(info.IsValidSign);
+            TestCertificate.AssertSignedOnce(signer, file);
 
             Assert.Equal("", signer.SignFile(file));
             Assert.Equal(new[] { true, true }, signer.GetSigningInfo(file).Select(i => i.IsValidSign));

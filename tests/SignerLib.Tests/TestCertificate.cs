@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -50,6 +51,16 @@ namespace SignerLib.Tests
             Console.SetIn(new StringReader("1\n"));
             signer.SelectCertificate();
             return signer;
+        }
+
+        /// <summary>Checks that the file carries one intact signature, made with the test certificate.</summary>
+        public static SigningInfo AssertSignedOnce(Signer signer, string file)
+        {
+            Assert.True(signer.HasSignature(file));
+            var info = signer.GetSigningInfo(file).Single();
+            Assert.Equal("SignerLib Tester", info.RelatedCertificate.SubjectName);
+            Assert.True(info.IsValidSign);
+            return info;
         }
 
         /// <summary>A fresh copy of a test file in its own folder.</summary>
