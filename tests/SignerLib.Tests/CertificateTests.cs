@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using Xunit;
@@ -28,11 +29,31 @@ namespace SignerLib.Tests
             Assert.Equal("SignerLib Tester", info.Issuer);
             Assert.Equal("sha256RSA", info.SignAlogrithm);
 
+            Assert.Contains("CN=SignerLib Tester", Output(() => signer.ShowSelectedCertificateSystemDialog(IntPtr.Zero)));
+        }
+
+        [Theory]
+        [InlineData("a.odt")]
+        [InlineData("a.doc")]
+        public void SignaturesShowTheirCertificates(string name)
+        {
+            var signer = TestCertificate.SelectedSigner();
+            var file = name.EndsWith(".odt") ? OpenOfficeXmlSignerTests.NewDocument(name) : TestCertificate.NewFile(name);
+            if (!File.Exists(file))
+                File.WriteAllText(file, "Hello, signer");
+            Console.SetIn(new StringReader("1\n"));
+            signer.SignFile(file);
+            var info = signer.GetSigningInfo(file).Single();
+            Assert.Contains("CN=SignerLib Tester", Output(() => info.ShowCertInfoDialog(IntPtr.Zero)));
+        }
+
+        private static string Output(Action action)
+        {
             var output = new StringWriter();
             Console.SetOut(output);
-            signer.ShowSelectedCertificateSystemDialog(IntPtr.Zero);
+            action();
             Console.SetOut(new StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true });
-            Assert.Contains("CN=SignerLib Tester", output.ToString());
+            return output.ToString();
         }
 
         [Theory]

@@ -7,7 +7,7 @@ namespace SignerLib.Tests
 {
     public class OpenOfficeXmlSignerTests
     {
-        private static string NewDocument(string name)
+        internal static string NewDocument(string name)
         {
             var file = TestCertificate.NewFile(name);
             using (var zip = ZipFile.Create(file))
