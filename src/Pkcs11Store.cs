@@ -32,7 +32,14 @@ namespace SignerLib
 
         public Pkcs11Store(string dll, string cspName, String manufacturer)
         {
-            _pkcs11 = Factories.Pkcs11LibraryFactory.LoadPkcs11Library(Factories, dll, AppType.MultiThreaded);
+            try
+            {
+                _pkcs11 = Factories.Pkcs11LibraryFactory.LoadPkcs11Library(Factories, dll, AppType.MultiThreaded);
+            }
+            catch (UnmanagedException e) // library not installed: reported as before, so callers skip it
+            {
+                throw new DllNotFoundException(e.Message, e);
+            }
             _cspName = cspName;
             // Lowercased once so GetTokenInfo can compare it case-insensitively against lowercased
             // manufacturer IDs; a null manufacturer throws here.

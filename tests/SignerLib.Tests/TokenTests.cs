@@ -14,11 +14,15 @@ namespace SignerLib.Tests
         private static readonly string SignServer = Path.GetFullPath(Path.Combine(ChildProcess.RepoRoot, "SignServer", "bin",
             new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.Name, "net48", "SignServer.exe"));
 
-        /// <summary>A folder to run the signing server in, as its README says: tokens.xml and Server.cer in it.</summary>
+        /// <summary>
+        /// A folder to run the signing server in, as its README says: tokens.xml and Server.cer in it.
+        /// Its tokens.xml names first a maker whose library is not installed, which is to be skipped.
+        /// </summary>
         private static string ServerFolder()
         {
             var folder = Path.GetDirectoryName(TestCertificate.NewFile("x"));
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "tokens.xml"), Path.Combine(folder, "tokens.xml"));
+            File.WriteAllText(Path.Combine(folder, "tokens.xml"), File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "tokens.xml"))
+                .Replace("<ArrayOfSupportedToken>", "<ArrayOfSupportedToken><SupportedToken><DllName>libeTPkcs11.so</DllName><Manufacturer>SafeNet</Manufacturer></SupportedToken>"));
             File.Copy(Path.Combine(TestCertificate.Folder, "cert.cer"), Path.Combine(folder, "Server.cer"));
             return folder;
         }
