@@ -11,7 +11,7 @@ namespace SignerLib.Tests
     /// <summary>
     /// A test certificate with its private key, put into a personal store of Mono's that lives in a
     /// temporary folder, as the README tells a user to do; the only certificate there, so the
-    /// picker's choice "1" selects it.
+    /// picker's choice "1" selects it. Its key is a fixed one that Mono's store can use (see the README).
     /// </summary>
     public static class TestCertificate
     {
@@ -21,7 +21,8 @@ namespace SignerLib.Tests
         {
             Directory.CreateDirectory(Folder);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Folder);
-            Run("openssl", "req -x509 -newkey rsa:2048 -nodes -sha256 -days 30 -subj \"/CN=SignerLib Tester\" -keyout key.pem -out cert.pem");
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "key.pem"), Path.Combine(Folder, "key.pem"));
+            Run("openssl", "req -x509 -key key.pem -sha256 -days 30 -subj \"/CN=SignerLib Tester\" -out cert.pem");
             Run("openssl", "x509 -in cert.pem -outform DER -out cert.cer");
             Run("openssl", "pkcs12 -export -legacy -passout pass:test -inkey key.pem -in cert.pem -out cert.pfx");
             Run("certmgr", "-add -c My cert.cer");
