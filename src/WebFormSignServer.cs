@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
@@ -16,11 +17,12 @@ namespace SignerLib
     public class WebFormSignServer
     {
         private HttpListener _listener;
-        private bool _firstRun = true;
         private string _prefixes = @"http://127.0.0.1:12002/";
         private readonly Signer _signer = new Signer();
         private bool _run;
         private ILogger _logger;
+        // A JSONP callback is a (dotted) function name: nothing else is written back.
+        private static readonly Regex CallbackName = new Regex(@"^[\w$.]+$");
 
         void Listen()
         {
@@ -29,7 +31,6 @@ namespace SignerLib
                 var result = _listener.BeginGetContext(ListenerCallback, _listener);
                 result.AsyncWaitHandle.WaitOne();
             }
-            _listener.Close();
         }
 
         string ConstructResponse<T>(T data, bool isError = false) where T : class
@@ -44,7 +45,16 @@ namespace SignerLib
 
         private void ListenerCallback(IAsyncResult result)
         {
-            var context = _listener.EndGetContext(result);
+            HttpListenerContext context;
+            try
+            {
+                context = _listener.EndGetContext(result);
+            }
+            catch (Exception ex) // the listener was stopped
+            {
+                _logger.LogError(ex, "In Listening callback");
+                return;
+            }
             var response = context.Response.OutputStream;
             var url = context.Request.Url.AbsolutePath;
 
@@ -90,7 +100,13 @@ namespace SignerLib
                     }
 
                     var callback = context.Request.QueryString["callback"];
-                    msg = $"{callback}({msg})";
+                    if (callback == null || CallbackName.IsMatch(callback))
+                        msg = $"{callback}({msg})";
+                    else
+                    {
+                        msg = ConstructResponse<string>("Invalid callback", true);
+                        context.Response.StatusCode = 400;
+                    }
 
 
                 }
@@ -100,16 +116,21 @@ namespace SignerLib
                     msg = ConstructResponse<string>($"[{ex.Message}]", true);
                 }
             }
-          
-            context.Response.StatusCode = 200;
-            
 
             var buffer = Encoding.UTF8.GetBytes(msg);
             context.Response.ContentType = "application/json";
             context.Response.ContentLength64 = buffer.Length;
 
-            response.Write(buffer, 0, buffer.Length);
-            response.Close();
+            try
+            {
+                response.Write(buffer, 0, buffer.Length);
+                response.Close();
+            }
+            catch (Exception ex) // the client went away
+            {
+                _logger.LogError(ex, "While answering");
+                context.Response.Abort();
+            }
         }
         string EncryptMessage(HttpListenerContext context)
         {
@@ -150,19 +171,11 @@ namespace SignerLib
             var request = context.Request;
             var url = request.Url.PathAndQuery;
 
-            url = Uri.UnescapeDataString(url.Replace('+', ' '));
             _logger.Log("[POST]"+url);
 
-            var allArgs = url.Split('?', '&');
+            var message = request.QueryString["msg"];
 
-            var args = allArgs.Select(p => p.Split('='))
-                                             .GroupBy(p => p[0])
-                                             .Select(p => p.First())
-                                             .ToDictionary(p=>p[0],p=>p.Length>1?p[1]:null);
-
-            var message = args.GetValueOrDefault("msg");
-
-            var certId = args.GetValueOrDefault("certId");
+            var certId = request.QueryString["certId"];
 
             if (string.IsNullOrEmpty(message) || string.IsNullOrEmpty(certId))
                 return ConstructResponse<string>("Param [msg] and [certId] are required!", true);
@@ -177,13 +190,16 @@ namespace SignerLib
                 _logger.Log("Certificate found.");
                 _signer.SelectCertificate(targetCert);
                 var signature = _signer.SignMessage(message);
-                _signer.Dispose();
 
                 return ConstructResponse(new { Digest = "SHA256", Signature = Convert.ToBase64String(signature) });
             }
             catch (Exception ex)
             {
                 return ConstructResponse<string>($"Failed to sign. [{ex.Message}]", true);
+            }
+            finally
+            {
+                _signer.Dispose();
             }
         }
 
@@ -219,12 +235,7 @@ namespace SignerLib
 
             _signer.Logger = _logger;
             _listener = new HttpListener();
-            
-            if (_firstRun)
-            {
-                _listener.Prefixes.Add(_prefixes);
-            }
-            _firstRun = false;
+            _listener.Prefixes.Add(_prefixes);
             _listener.Start();
             _run = true;
             var thread = new Thread(Listen) { IsBackground = true };
@@ -233,6 +244,7 @@ namespace SignerLib
         public void Stop()
         {
             _run = false;
+            _listener.Close();
         }
     }
 }

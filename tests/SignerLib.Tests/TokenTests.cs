@@ -34,6 +34,14 @@ namespace SignerLib.Tests
             return JObject.Parse(answer.Substring(callback.Length + 1, answer.Length - callback.Length - 2));
         }
 
+        /// <summary>The status and answer of a request that the server refuses.</summary>
+        private static (HttpStatusCode Status, string Answer) Refused(string path)
+        {
+            var response = (HttpWebResponse)Assert.Throws<WebException>(() => Get(path)).Response;
+            using (var reader = new StreamReader(response.GetResponseStream()))
+                return (response.StatusCode, reader.ReadToEnd());
+        }
+
         [Fact]
         public void ServerListsTokenCertificatesEncryptsAndLogs()
         {
@@ -73,8 +81,29 @@ namespace SignerLib.Tests
                 Assert.Equal("Requested certificate was not found!", (string)Get("cercontent?certId=nope")["Message"]);
                 Assert.Equal("Param [msg] and [certId] are required!", (string)Get("sign?msg=hi")["Message"]);
                 Assert.Equal("Requested certificate was not found!", (string)Get("sign?msg=hi&certId=nope")["Message"]);
+                Assert.Equal("Requested certificate was not found!", (string)Get("sign?msg=%26&certId=nope")["Message"]);
                 Assert.Equal("Param [message] is required.", (string)Get("encrypt")["Message"]);
-                Assert.Equal("Bad Request", (string)Get("nothing")["Message"]);
+                Assert.Equal((HttpStatusCode.BadRequest, "cb({\"Error\":true,\"Message\":\"Bad Request\",\"Data\":null})"), Refused("nothing?callback=cb"));
+                Assert.Equal((HttpStatusCode.BadRequest, "{\"Error\":true,\"Message\":\"Invalid callback\",\"Data\":null}"),
+                    Refused("certs?callback=" + Uri.EscapeDataString("alert(1)//")));
+            }
+        }
+
+        [Fact]
+        public void ServerStopsAndStartsAgain()
+        {
+            var server = new WebFormSignServer();
+            server.Start();
+            server.Stop();
+            Assert.Throws<WebException>(() => Get("encrypt"));
+            server.Start();
+            try
+            {
+                Assert.Equal("Param [message] is required.", (string)Get("encrypt")["Message"]);
+            }
+            finally
+            {
+                server.Stop();
             }
         }
 
