@@ -68,7 +68,8 @@ namespace SignerLib
             try
             {
                 SignatureSet signSet = GetSignSet(theDoc);
-                return signSet.Count > 0 && signSet.Cast<Signature>().All(signature => signature.IsValid);
+                return signSet.Count > 0 && signSet.Cast<Signature>().All(signature => signature.IsValid) &&
+                    signSet.Cast<Signature>().Any(signature => SignedWith(signature, certificate));
             }
             catch
             {
@@ -118,6 +119,7 @@ namespace SignerLib
                         };
                     resetEvent.Enabled = true;
                     signature.Delete();
+                    resetEvent.Dispose();
                 }
                 SaveDoc(theDoc);
             }
@@ -165,8 +167,11 @@ namespace SignerLib
             {
                 SignatureSet signSet = GetSignSet(theDoc);
                 
+                // Office asks the user for the certificate; the signature is kept only when made with the given one.
                 Signature currentSig = signSet.Add();
 
+                if (currentSig != null && !SignedWith(currentSig, certificate))
+                    throw new InvalidOperationException("The document was signed with another certificate than the selected one.");
                 if (currentSig != null)
                     signSet.Commit();
             }
@@ -174,6 +179,12 @@ namespace SignerLib
             {
                 CloseDoc(theDoc);
             }
+        }
+
+        private static bool SignedWith(Signature signature, X509Certificate2 certificate)
+        {
+            return string.Equals((string)signature.Details.GetCertificateDetail(CertificateDetail.certdetThumbprint),
+                certificate.Thumbprint, StringComparison.OrdinalIgnoreCase);
         }
 
         public void Sign(IEnumerable<string> files, X509Certificate2 certificate, bool overwrite = true)

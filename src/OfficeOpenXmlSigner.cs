@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Packaging;
+using System.Linq;
 using System.Security.Cryptography.Xml;
 using System.Security.Cryptography.X509Certificates;
 using System.Xml;
@@ -89,9 +90,10 @@ namespace SignerLib
             PackageDigitalSignatureManager originalManager = new PackageDigitalSignatureManager(originalPackage);
 
             var returnCode = originalManager.VerifySignatures(true);
+            var signedWithCertificate = originalManager.Signatures.Any(signature => signature.Signer?.GetCertHashString() == certificate.GetCertHashString());
             originalPackage.Close();
 
-            return returnCode == VerifyResult.Success;
+            return returnCode == VerifyResult.Success && signedWithCertificate;
         }
 
         public void RemoveSignatures(string file, bool preserveSignedFile = false)

@@ -10,6 +10,8 @@ namespace SignerLib
     {
         private readonly X509Certificate2 _cert;
 
+        internal X509Certificate2 Certificate => _cert;
+
         public X509CertViewer(X509Certificate2 cert)
         {
             _cert = cert;

@@ -13,7 +13,7 @@ namespace SignerLib.Tests
         public void SignedMessageVerifiesUntilChanged()
         {
             var signer = TestCertificate.SelectedSigner();
-            var certificate = new X509Certificate2(Path.Combine(TestCertificate.Folder, "cert.cer"));
+            var certificate = TestCertificate.Picked;
             var signature = signer.SignMessage("Pay 10 to Bob");
             Assert.True(signer.Verify("Pay 10 to Bob", signature, certificate));
             Assert.False(signer.Verify("Pay 90 to Bob", signature, certificate));
@@ -45,6 +45,26 @@ namespace SignerLib.Tests
             signer.SignFile(file);
             var info = signer.GetSigningInfo(file).Single();
             Assert.Contains("CN=SignerLib Tester", Output(() => info.ShowCertInfoDialog(IntPtr.Zero)));
+        }
+
+        [Theory]
+        [InlineData("a.pdf")]
+        [InlineData("a.odt")]
+        [InlineData("a.docx")]
+        [InlineData("a.doc")]
+        public void SignatureVerifiesOnlyWithItsCertificate(string name)
+        {
+            var signer = TestCertificate.SelectedSigner();
+            var file = name == "a.pdf" ? PdfSignerTests.NewPdf() : name == "a.odt" ? OpenOfficeXmlSignerTests.NewDocument(name)
+                : name == "a.docx" ? OfficeSignerTests.NewPackage(name) : TestCertificate.NewFile(name);
+            if (!File.Exists(file))
+                File.WriteAllText(file, "Hello, signer");
+            Console.SetIn(new StringReader("1\n"));
+            Assert.Equal("", signer.SignFile(file));
+            ISigner fileSigner = name == "a.pdf" ? new PdfSigner() : name == "a.odt" ? new OpenOfficeXmlSigner()
+                : name == "a.docx" ? (ISigner)new OfficeOpenXmlSigner() : new Doc97Signer();
+            Assert.True(fileSigner.VerifySignature(file, TestCertificate.Picked));
+            Assert.False(fileSigner.VerifySignature(file, TestCertificate.Other));
         }
 
         private static string Output(Action action)

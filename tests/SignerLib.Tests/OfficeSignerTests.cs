@@ -8,7 +8,7 @@ namespace SignerLib.Tests
 {
     public class OfficeSignerTests
     {
-        private static string NewPackage(string name)
+        internal static string NewPackage(string name)
         {
             var file = TestCertificate.NewFile(name);
             using (var package = Package.Open(file, FileMode.Create))
@@ -43,6 +43,19 @@ namespace SignerLib.Tests
             using (var writer = new StreamWriter(package.GetPart(new Uri("/word/document.xml", UriKind.Relative)).GetStream()))
                 writer.Write("<document>Changed</document>");
             Assert.False(signer.GetSigningInfo(file).Single().IsValidSign);
+        }
+
+        [Fact]
+        public void Office97SignatureWithAnotherCertificateIsNotKept()
+        {
+            var file = TestCertificate.NewFile("a.doc");
+            File.WriteAllText(file, "Hello, signer");
+            using (var signer = new Doc97Signer())
+            {
+                Console.SetIn(new StringReader("1\n"));
+                Assert.Throws<InvalidOperationException>(() => signer.Sign(file, TestCertificate.Other));
+                Assert.False(signer.HasSignature(file));
+            }
         }
 
         [Theory]

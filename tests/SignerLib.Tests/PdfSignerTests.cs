@@ -11,7 +11,7 @@ namespace SignerLib.Tests
 {
     public class PdfSignerTests
     {
-        private static string NewPdf()
+        internal static string NewPdf()
         {
             var file = TestCertificate.NewFile("a.pdf");
             using (var output = new FileStream(file, FileMode.Create))

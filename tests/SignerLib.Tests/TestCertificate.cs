@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography.X509Certificates;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -24,6 +25,7 @@ namespace SignerLib.Tests
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "key.pem"), Path.Combine(Folder, "key.pem"));
             Run("openssl", "req -x509 -key key.pem -sha256 -days 30 -subj \"/CN=SignerLib Tester\" -out cert.pem");
             Run("openssl", "x509 -in cert.pem -outform DER -out cert.cer");
+            Run("openssl", "req -x509 -key key.pem -sha256 -days 30 -subj \"/CN=SignerLib Other\" -outform DER -out other.cer");
             Run("openssl", "pkcs12 -export -legacy -passout pass:test -inkey key.pem -in cert.pem -out cert.pfx");
             Run("certmgr", "-add -c My cert.cer");
             Run("certmgr", "-importKey -c -p test My cert.pfx");
@@ -44,6 +46,10 @@ namespace SignerLib.Tests
                 return output;
             }
         }
+
+        /// <summary>The certificate that the picker selects, and another one of the same key that is not in the store.</summary>
+        public static X509Certificate2 Picked => new X509Certificate2(Path.Combine(Folder, "cert.cer"));
+        public static X509Certificate2 Other => new X509Certificate2(Path.Combine(Folder, "other.cer"));
 
         /// <summary>A Signer whose certificate was picked from the personal store as a user picks it.</summary>
         public static Signer SelectedSigner()
