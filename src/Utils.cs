@@ -72,8 +72,8 @@ namespace SignerLib {
         public static string GetFriendlyDN(string dn)
         {
             var x = dn.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries).
-                ToDictionary(s => s.Split('=')[0].Trim().ToLower(), s => s.Split('=')[1].Replace("\"", ""));
-            return x.ContainsKey("cn") ? x["cn"] : x["e"];
+                ToLookup(s => s.Split('=')[0].Trim().ToLower(), s => s.Split('=')[1].Replace("\"", ""));
+            return x.Contains("cn") ? x["cn"].First() : x["e"].First();
         }
 
         public static string FullExceptionMessage(this Exception e)

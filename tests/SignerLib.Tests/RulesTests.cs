@@ -36,6 +36,7 @@ namespace SignerLib.Tests
         {
             Assert.Equal("Jane Roe", Utils.GetFriendlyDN("CN=\"Jane Roe\"\r\nO=Acme\r\n"));
             Assert.Equal("jane@example.com", Utils.GetFriendlyDN("E=jane@example.com\r\nO=Acme"));
+            Assert.Equal("Jane Roe", Utils.GetFriendlyDN("CN=Jane Roe\r\nOU=Sales\r\nOU=East\r\nDC=example\r\nDC=com"));
         }
 
         [Fact]
