@@ -27,7 +27,7 @@ namespace SignerLib
             try
             {
                 foreach (Document doc in TheApp.Documents)
-                    if (doc.Path == file)
+                    if (doc.FullName == file)
                         return doc;
             } catch (System.Runtime.InteropServices.COMException)
             {

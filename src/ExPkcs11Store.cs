@@ -62,27 +62,31 @@ namespace SignerLib
             {
                 // Opens a separate session per slot, independent of any session created by Login.
                 var session = slot.OpenSession(SessionType.ReadOnly);
-
-                var objectAttributes = new List<IObjectAttribute> {
-                    Factories.ObjectAttributeFactory.Create(CKA.CKA_CLASS, (ulong)CKO.CKO_CERTIFICATE),
-                    Factories.ObjectAttributeFactory.Create(CKA.CKA_CERTIFICATE_TYPE, CKC.CKC_X_509)
-                };
-
-                var objects = session.FindAllObjects(objectAttributes);
-
-                var objectAttributes2 = new List<CKA> { CKA.CKA_VALUE };
-
-                foreach (var objectId in objects)
+                try
                 {
-                    var foundAttributes = session.GetAttributeValue(objectId, objectAttributes2);
+                    var objectAttributes = new List<IObjectAttribute> {
+                        Factories.ObjectAttributeFactory.Create(CKA.CKA_CLASS, (ulong)CKO.CKO_CERTIFICATE),
+                        Factories.ObjectAttributeFactory.Create(CKA.CKA_CERTIFICATE_TYPE, CKC.CKC_X_509)
+                    };
 
-                    // Only CKA_VALUE was requested, so index 0 carries the DER-encoded
-                    // certificate.
-                    var certificate = new X509Certificate2(foundAttributes[0].GetValueAsByteArray());
-                    yield return new ExCertificateAndToken(certificate, _pkcs11.GetInfo(), _libraryDll, slot.GetTokenInfo());
+                    var objects = session.FindAllObjects(objectAttributes);
+
+                    var objectAttributes2 = new List<CKA> { CKA.CKA_VALUE };
+
+                    foreach (var objectId in objects)
+                    {
+                        var foundAttributes = session.GetAttributeValue(objectId, objectAttributes2);
+
+                        // Only CKA_VALUE was requested, so index 0 carries the DER-encoded
+                        // certificate.
+                        var certificate = new X509Certificate2(foundAttributes[0].GetValueAsByteArray());
+                        yield return new ExCertificateAndToken(certificate, _pkcs11.GetInfo(), _libraryDll, slot.GetTokenInfo());
+                    }
                 }
-
-                slot.CloseSession(session);
+                finally
+                {
+                    slot.CloseSession(session);
+                }
             }
         }
 

@@ -15,7 +15,7 @@ namespace SignerLib
         protected override Workbook OpenDoc(string file)
         {
             foreach (Workbook workBook in TheApp.Workbooks)
-                if (workBook.Path == file)
+                if (workBook.FullName == file)
                     return workBook;
 
             return TheApp.Workbooks.Open(file,

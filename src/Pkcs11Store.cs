@@ -80,7 +80,8 @@ namespace SignerLib
         /// <summary>
         /// Unlike GetTokenInfo, this returns certificates from every slot regardless of
         /// manufacturer. Each slot's session stays open while the caller consumes that slot's
-        /// certificates and is closed after the last one.
+        /// certificates and is closed after the last one, or when the caller stops early or a
+        /// step throws.
         /// </summary>
         public IEnumerable<CertificateAndToken> GetCertificates()
         {
@@ -91,30 +92,34 @@ namespace SignerLib
             {
                 //Open session
                 var session = slot.OpenSession(SessionType.ReadOnly);
-
-                //Lists PKCS#11 objects on smart card
-                var objectAttributes = new List<IObjectAttribute>();
-                // Both attributes must match, so only X.509 certificate objects are returned.
-                objectAttributes.Add(Factories.ObjectAttributeFactory.Create(CKA.CKA_CLASS, (ulong)CKO.CKO_CERTIFICATE));
-                objectAttributes.Add(Factories.ObjectAttributeFactory.Create(CKA.CKA_CERTIFICATE_TYPE, CKC.CKC_X_509));
-
-                var objects = session.FindAllObjects(objectAttributes);
-
-                //Lists actual attributes we are interesed with
-                var objectAttributes2 = new List<CKA> { CKA.CKA_VALUE };
-
-                //Just loop thought PKCS#11 objects we found on card
-                foreach (var objectId in objects)
+                try
                 {
-                    // Only CKA_VALUE was requested, so index 0 holds the certificate's DER bytes
-                    // that the X509Certificate2 constructor parses.
-                    var foundAttributes = session.GetAttributeValue(objectId, objectAttributes2);
+                    //Lists PKCS#11 objects on smart card
+                    var objectAttributes = new List<IObjectAttribute>();
+                    // Both attributes must match, so only X.509 certificate objects are returned.
+                    objectAttributes.Add(Factories.ObjectAttributeFactory.Create(CKA.CKA_CLASS, (ulong)CKO.CKO_CERTIFICATE));
+                    objectAttributes.Add(Factories.ObjectAttributeFactory.Create(CKA.CKA_CERTIFICATE_TYPE, CKC.CKC_X_509));
 
-                    var certificate = new X509Certificate2(foundAttributes[0].GetValueAsByteArray());
-                    yield return new CertificateAndToken(certificate, new TokenAndLibraryInfo(slot.GetTokenInfo(), _pkcs11.GetInfo()));
+                    var objects = session.FindAllObjects(objectAttributes);
+
+                    //Lists actual attributes we are interesed with
+                    var objectAttributes2 = new List<CKA> { CKA.CKA_VALUE };
+
+                    //Just loop thought PKCS#11 objects we found on card
+                    foreach (var objectId in objects)
+                    {
+                        // Only CKA_VALUE was requested, so index 0 holds the certificate's DER bytes
+                        // that the X509Certificate2 constructor parses.
+                        var foundAttributes = session.GetAttributeValue(objectId, objectAttributes2);
+
+                        var certificate = new X509Certificate2(foundAttributes[0].GetValueAsByteArray());
+                        yield return new CertificateAndToken(certificate, new TokenAndLibraryInfo(slot.GetTokenInfo(), _pkcs11.GetInfo()));
+                    }
                 }
-
-                slot.CloseSession(session);
+                finally
+                {
+                    slot.CloseSession(session);
+                }
             }
         }
 

@@ -131,6 +131,7 @@ namespace SignerLib
             var store = new X509Store(StoreName.My);
             store.Open(OpenFlags.ReadOnly);
             var collection = X509Certificate2UI.SelectFromCollection(store.Certificates, SignerStrings.SelectCertTitle, SignerStrings.SelectCertText, X509SelectionFlag.SingleSelection);
+            store.Close();
             _certificate = collection.Count > 0 ? collection[0] : null;
         }
 
