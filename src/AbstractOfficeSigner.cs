@@ -104,22 +104,22 @@ namespace SignerLib
                     // The timer might not always close the modal window if the Word 97 Automation takes 
                     // more than 50ms to close it. I've adjusted this time to satify my needs. 
                     // Feel free to to adjust it as needed.
-                    var resetEvent = new Timer(50);
-                    resetEvent.Elapsed += (s, a) =>
+                    var clickTimer = new Timer(50);
+                    clickTimer.Elapsed += (s, a) =>
                         {
                             try
                             {
                                 PInvokeAutomation.ClickButton("Remove Signature", "&Yes");
-                                resetEvent.Enabled = false;
+                                clickTimer.Enabled = false;
                             }
                             catch  (PInvokeAutomation.NoSuchWindowException)
                             {
                                 // Do nothing, cannot find window
                             }
                         };
-                    resetEvent.Enabled = true;
+                    clickTimer.Enabled = true;
                     signature.Delete();
-                    resetEvent.Dispose();
+                    clickTimer.Dispose();
                 }
                 SaveDoc(theDoc);
             }

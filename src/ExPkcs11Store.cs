@@ -71,11 +71,11 @@ namespace SignerLib
 
                     var objects = session.FindAllObjects(objectAttributes);
 
-                    var objectAttributes2 = new List<CKA> { CKA.CKA_VALUE };
+                    var attributesToRead = new List<CKA> { CKA.CKA_VALUE };
 
                     foreach (var objectId in objects)
                     {
-                        var foundAttributes = session.GetAttributeValue(objectId, objectAttributes2);
+                        var foundAttributes = session.GetAttributeValue(objectId, attributesToRead);
 
                         // Only CKA_VALUE was requested, so index 0 carries the DER-encoded
                         // certificate.

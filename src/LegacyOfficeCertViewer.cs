@@ -5,22 +5,22 @@ namespace SignerLib
     /// <summary>
     /// Shows the certificate of a signature in a legacy office document through its automation app
     /// </summary>
-    internal class LegacyOfficeCertViewer<T, D> : ISystemCertiInfoViewer
+    internal class LegacyOfficeCertViewer<TApp, TDoc> : ISystemCertiInfoViewer
     {
-        private readonly AbstractOfficeSigner<T, D> _appHandle;
+        private readonly AbstractOfficeSigner<TApp, TDoc> _signer;
         private readonly int _signIndex;
         private readonly string _file;
 
-        public LegacyOfficeCertViewer(AbstractOfficeSigner<T, D> appHandle, string file, int signeIndex)
+        public LegacyOfficeCertViewer(AbstractOfficeSigner<TApp, TDoc> signer, string file, int signIndex)
         {
-            _appHandle = appHandle;
+            _signer = signer;
             _file = file;
-            _signIndex = signeIndex;
+            _signIndex = signIndex;
         }
 
         public void ShowSystemCertView(IntPtr parentWindow)
         {
-            _appHandle.ShowSystemCertWindow(_file, _signIndex, parentWindow);
+            _signer.ShowSystemCertWindow(_file, _signIndex, parentWindow);
         }
     }
 }

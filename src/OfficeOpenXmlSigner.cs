@@ -51,8 +51,8 @@ namespace SignerLib
                 if (!partsToSign.Contains(packagePart.Uri))
                 {
                     partsToSign.Add(packagePart.Uri);
-                    foreach (PackageRelationship relationship1 in packagePart.GetRelationships())
-                        AddSignableItems(relationship1, partsToSign, relationshipsToSign);
+                    foreach (PackageRelationship partRelationship in packagePart.GetRelationships())
+                        AddSignableItems(partRelationship, partsToSign, relationshipsToSign);
                 }
             }
         }

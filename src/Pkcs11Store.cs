@@ -103,14 +103,14 @@ namespace SignerLib
                     var objects = session.FindAllObjects(objectAttributes);
 
                     //Lists actual attributes we are interesed with
-                    var objectAttributes2 = new List<CKA> { CKA.CKA_VALUE };
+                    var attributesToRead = new List<CKA> { CKA.CKA_VALUE };
 
                     //Just loop thought PKCS#11 objects we found on card
                     foreach (var objectId in objects)
                     {
                         // Only CKA_VALUE was requested, so index 0 holds the certificate's DER bytes
                         // that the X509Certificate2 constructor parses.
-                        var foundAttributes = session.GetAttributeValue(objectId, objectAttributes2);
+                        var foundAttributes = session.GetAttributeValue(objectId, attributesToRead);
 
                         var certificate = new X509Certificate2(foundAttributes[0].GetValueAsByteArray());
                         yield return new CertificateAndToken(certificate, new TokenAndLibraryInfo(slot.GetTokenInfo(), _pkcs11.GetInfo()));

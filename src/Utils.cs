@@ -71,9 +71,9 @@ namespace SignerLib {
 
         public static string GetFriendlyDN(string dn)
         {
-            var x = dn.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries).
+            var attributes = dn.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries).
                 ToLookup(s => s.Split('=')[0].Trim().ToLower(), s => s.Split('=')[1].Replace("\"", ""));
-            return x.Contains("cn") ? x["cn"].First() : x["e"].First();
+            return attributes.Contains("cn") ? attributes["cn"].First() : attributes["e"].First();
         }
 
         public static string FullExceptionMessage(this Exception e)

@@ -55,7 +55,7 @@ namespace SignerLib
                 _logger.LogError(ex, "In Listening callback");
                 return;
             }
-            var response = context.Response.OutputStream;
+            var output = context.Response.OutputStream;
             var url = context.Request.Url.AbsolutePath;
 
 
@@ -123,8 +123,8 @@ namespace SignerLib
 
             try
             {
-                response.Write(buffer, 0, buffer.Length);
-                response.Close();
+                output.Write(buffer, 0, buffer.Length);
+                output.Close();
             }
             catch (Exception ex) // the client went away
             {
@@ -226,12 +226,10 @@ namespace SignerLib
         {
             _prefixes = ConfigurationManager.AppSettings["ServiceUrl"] ?? _prefixes;
 
-            var enableLogging = ConfigurationManager.AppSettings["EnableLogging"];
-
-            var enableLoggingString = enableLogging != null && enableLogging == "true";
+            var loggingEnabled = ConfigurationManager.AppSettings["EnableLogging"] == "true";
 
 
-            _logger = !enableLoggingString? new NullLogger():  new SimpleLogger("webform_signer.log");
+            _logger = !loggingEnabled? new NullLogger():  new SimpleLogger("webform_signer.log");
 
             _signer.Logger = _logger;
             _listener = new HttpListener();
