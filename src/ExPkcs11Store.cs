@@ -65,7 +65,7 @@ namespace SignerLib
                 try
                 {
                     var objectAttributes = new List<IObjectAttribute> {
-                        Factories.ObjectAttributeFactory.Create(CKA.CKA_CLASS, (ulong)CKO.CKO_CERTIFICATE),
+                        Factories.ObjectAttributeFactory.Create(CKA.CKA_CLASS, CKO.CKO_CERTIFICATE),
                         Factories.ObjectAttributeFactory.Create(CKA.CKA_CERTIFICATE_TYPE, CKC.CKC_X_509)
                     };
 
@@ -96,9 +96,8 @@ namespace SignerLib
         /// </summary>
         public void SetPrivateKey(X509Certificate2 cert)
         {
-            var success = TryToSetContainer(cert.Handle);
             // Thrown when crypt32 finds no provider key for the certificate's public key.
-            if (!success)
+            if (!TryToSetContainer(cert.Handle))
                 throw new InvalidOperationException("Could not find any key match with this public key!");
 
             var containerName = GetContainerName(cert.Handle);

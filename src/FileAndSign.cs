@@ -1,5 +1,4 @@
 using System.IO;
-using SignerLib;
 
 namespace SignerLib
 {

@@ -33,8 +33,8 @@ namespace SignerLib
                 }
             }
             // Arguments: not read-only, not untitled, and opened with a window.
-            return TheApp.Presentations.Open(file, Microsoft.Office.Core.MsoTriState.msoFalse, Microsoft.Office.Core.MsoTriState.msoFalse,
-                                        Microsoft.Office.Core.MsoTriState.msoTrue);
+            return TheApp.Presentations.Open(file, MsoTriState.msoFalse, MsoTriState.msoFalse,
+                                        MsoTriState.msoTrue);
         }
 
         protected override void CloseDoc(Presentation theDoc)

@@ -97,7 +97,7 @@ namespace SignerLib
                     //Lists PKCS#11 objects on smart card
                     var objectAttributes = new List<IObjectAttribute>();
                     // Both attributes must match, so only X.509 certificate objects are returned.
-                    objectAttributes.Add(Factories.ObjectAttributeFactory.Create(CKA.CKA_CLASS, (ulong)CKO.CKO_CERTIFICATE));
+                    objectAttributes.Add(Factories.ObjectAttributeFactory.Create(CKA.CKA_CLASS, CKO.CKO_CERTIFICATE));
                     objectAttributes.Add(Factories.ObjectAttributeFactory.Create(CKA.CKA_CERTIFICATE_TYPE, CKC.CKC_X_509));
 
                     var objects = session.FindAllObjects(objectAttributes);
@@ -150,9 +150,8 @@ namespace SignerLib
                 return;
             }
             Logger.Log("[{0}] Setting private key..", _manufacturer);
-            var success = TryToSetContainer(certificate.Handle);
             // Fails when no installed provider holds a key matching the certificate's public key.
-            if (!success)
+            if (!TryToSetContainer(certificate.Handle))
                 throw new TokenNotConnectedException();
 
             var containerName = GetContainerName(certificate.Handle);

@@ -184,15 +184,13 @@ namespace SignerLib
             var algoname = certificate.SignatureAlgorithm.FriendlyName.ToLower();
             var hasher = HashAlgorithm.Create(algoname.Substring(0, algoname.IndexOf("rsa")));
             var publickey = (RSACryptoServiceProvider)certificate.PublicKey.Key;
-            var encoder = new UTF8Encoding();
-            var encodedBytes = encoder.GetBytes(message);
+            var encodedBytes = Encoding.UTF8.GetBytes(message);
             return publickey.VerifyData(encodedBytes, hasher, sign);
         }
 
         public byte[] SignMessage(string message)
         {
-            var enc = new UTF8Encoding();
-            var bytes = enc.GetBytes(message);
+            var bytes = Encoding.UTF8.GetBytes(message);
             Logger.Log("Signing [{0}]", message);
             return Sign(bytes);
         }

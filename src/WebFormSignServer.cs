@@ -152,18 +152,14 @@ namespace SignerLib
         }
         string GetTokenInfoes()
         {
-            var response = _signer.GetTokenInfoes().ToList();
-
-            return ConstructResponse(response);
+            return ConstructResponse(_signer.GetTokenInfoes().ToList());
         }
 
         string GetCertificates()
         {
 
-            var response = _signer.GetTokenCertificates()
-                .Select(ci => new { CertInfo = ci.CertInfo, TokenInfo = ci.TokenInfo, Id = ci.UniqueId }).ToList();
-
-            return ConstructResponse(response);
+            return ConstructResponse(_signer.GetTokenCertificates()
+                .Select(ci => new { CertInfo = ci.CertInfo, TokenInfo = ci.TokenInfo, Id = ci.UniqueId }).ToList());
         }
 
         string Sign(HttpListenerContext context)
